@@ -173,18 +173,15 @@ namespace FuryCabrio
                     // independently of the car it sits on.
                     int varianting = r.Next(0, 2);
 
-                    int shit2 = 36;
-
-
                     // Every mesh swap below is relative to the root's child at index 36. GetChild
                     // throws if the hierarchy has fewer children, so the car template's layout
                     // must match these fixed indices.
-                    Transform shit = transform.GetChild(shit2);
+                    Transform bodyNode = transform.GetChild(36);
 
                     
                     if (varianting == 1)
                     {                    
-                        filterBodyMesh = shit.GetComponentsInChildren<MeshFilter>();
+                        filterBodyMesh = bodyNode.GetComponentsInChildren<MeshFilter>();
                         filterBodyMesh = Array.FindAll(filterBodyMesh, partToCheck => partToCheck.mesh.name.Contains("ody"));
                         // Replacement filters come from the prefab, narrowed to meshes whose name
                         // contains "efault". Only element 0 is used afterwards, so each prefab
@@ -210,51 +207,49 @@ namespace FuryCabrio
                         filterCabriDoorRight = doorright.GetComponentsInChildren<MeshFilter>();
                         filterCabriDoorRight = Array.FindAll(filterCabriDoorRight, partToCheck => partToCheck.mesh.name.Contains("efault"));
 
-                        MeshFilter[] theBodyMeshFilters = filterBodyMesh;
-
 
                         // sharedMesh is assigned after mesh, so each target filter ends up
                         // referencing the prefab's shared mesh.
-                        shit.transform.GetChild(0).GetComponent<MeshFilter>().mesh = filterBodyMeshNew[0].mesh;
-                        shit.transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh = filterBodyMeshNew[0].sharedMesh;
+                        bodyNode.transform.GetChild(0).GetComponent<MeshFilter>().mesh = filterBodyMeshNew[0].mesh;
+                        bodyNode.transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh = filterBodyMeshNew[0].sharedMesh;
 
-                        shit.transform.GetChild(1).GetComponent<MeshFilter>().mesh = filterCarpetMeshNew[0].mesh;
-                        shit.transform.GetChild(1).GetComponent<MeshFilter>().sharedMesh = filterCarpetMeshNew[0].sharedMesh;
+                        bodyNode.transform.GetChild(1).GetComponent<MeshFilter>().mesh = filterCarpetMeshNew[0].mesh;
+                        bodyNode.transform.GetChild(1).GetComponent<MeshFilter>().sharedMesh = filterCarpetMeshNew[0].sharedMesh;
 
-                        shit.transform.GetChild(2).GetComponent<MeshFilter>().mesh = filterChromeFront[0].mesh;
-                        shit.transform.GetChild(2).GetComponent<MeshFilter>().sharedMesh = filterChromeFront[0].sharedMesh;
+                        bodyNode.transform.GetChild(2).GetComponent<MeshFilter>().mesh = filterChromeFront[0].mesh;
+                        bodyNode.transform.GetChild(2).GetComponent<MeshFilter>().sharedMesh = filterChromeFront[0].sharedMesh;
 
                         // Child 25 receives the same chrome mesh as child 2, so both objects show
                         // identical geometry.
-                        shit.transform.GetChild(25).GetComponent<MeshFilter>().mesh = filterChromeFront[0].mesh;
-                        shit.transform.GetChild(25).GetComponent<MeshFilter>().sharedMesh = filterChromeFront[0].sharedMesh;
+                        bodyNode.transform.GetChild(25).GetComponent<MeshFilter>().mesh = filterChromeFront[0].mesh;
+                        bodyNode.transform.GetChild(25).GetComponent<MeshFilter>().sharedMesh = filterChromeFront[0].sharedMesh;
 
                         
 
                         // Children 21 and 22 each get the outer window mesh, and their own first
                         // child gets the inner window mesh, so both follow the same two-level
                         // layout.
-                        shit.transform.GetChild(21).GetComponent<MeshFilter>().mesh = filterWindowOuterMeshNew[0].mesh;
-                        shit.transform.GetChild(21).GetComponent<MeshFilter>().sharedMesh = filterWindowOuterMeshNew[0].sharedMesh;
+                        bodyNode.transform.GetChild(21).GetComponent<MeshFilter>().mesh = filterWindowOuterMeshNew[0].mesh;
+                        bodyNode.transform.GetChild(21).GetComponent<MeshFilter>().sharedMesh = filterWindowOuterMeshNew[0].sharedMesh;
 
-                        shit.transform.GetChild(21).transform.GetChild(0).GetComponent<MeshFilter>().mesh = filterWindowInnerMeshNew[0].mesh;
-                        shit.transform.GetChild(21).transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh = filterWindowInnerMeshNew[0].sharedMesh;
+                        bodyNode.transform.GetChild(21).transform.GetChild(0).GetComponent<MeshFilter>().mesh = filterWindowInnerMeshNew[0].mesh;
+                        bodyNode.transform.GetChild(21).transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh = filterWindowInnerMeshNew[0].sharedMesh;
 
-                        shit.transform.GetChild(14).GetComponent<MeshFilter>().mesh = filterCabriRubber[0].mesh;
-                        shit.transform.GetChild(14).GetComponent<MeshFilter>().sharedMesh = filterCabriRubber[0].sharedMesh;
+                        bodyNode.transform.GetChild(14).GetComponent<MeshFilter>().mesh = filterCabriRubber[0].mesh;
+                        bodyNode.transform.GetChild(14).GetComponent<MeshFilter>().sharedMesh = filterCabriRubber[0].sharedMesh;
 
 
 
-                        shit.transform.GetChild(22).GetComponent<MeshFilter>().mesh = filterWindowOuterMeshNew[0].mesh;
-                        shit.transform.GetChild(22).GetComponent<MeshFilter>().sharedMesh = filterWindowOuterMeshNew[0].sharedMesh;
+                        bodyNode.transform.GetChild(22).GetComponent<MeshFilter>().mesh = filterWindowOuterMeshNew[0].mesh;
+                        bodyNode.transform.GetChild(22).GetComponent<MeshFilter>().sharedMesh = filterWindowOuterMeshNew[0].sharedMesh;
 
-                        shit.transform.GetChild(22).transform.GetChild(0).GetComponent<MeshFilter>().mesh = filterWindowInnerMeshNew[0].mesh;
-                        shit.transform.GetChild(22).transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh = filterWindowInnerMeshNew[0].sharedMesh;
+                        bodyNode.transform.GetChild(22).transform.GetChild(0).GetComponent<MeshFilter>().mesh = filterWindowInnerMeshNew[0].mesh;
+                        bodyNode.transform.GetChild(22).transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh = filterWindowInnerMeshNew[0].sharedMesh;
 
                         // Disabled objects are hidden, not destroyed, and nothing here re-enables
                         // them, so they stay hidden for the lifetime of this instance.
-                        shit.transform.GetChild(12).gameObject.SetActive(false);
-                        shit.transform.GetChild(13).gameObject.SetActive(false);
+                        bodyNode.transform.GetChild(12).gameObject.SetActive(false);
+                        bodyNode.transform.GetChild(13).gameObject.SetActive(false);
 
                         // These indices address children of root children 5, 6 and 4, outside the
                         // node at index 36, so they depend on the whole car layout, not only on
