@@ -325,7 +325,7 @@ namespace FuryCabrio
         /// </summary>
         public class CabrioRightDoor : MonoBehaviour
         {
-            public MeshFilter[] filterCabriDoorLeft;
+            public MeshFilter[] filterCabriDoorRight;
 
             public void Start()
             {
@@ -340,17 +340,17 @@ namespace FuryCabrio
 
                     if (varianting == 1)
                     {
-                        filterCabriDoorLeft = doorright.GetComponentsInChildren<MeshFilter>();
-                        filterCabriDoorLeft = Array.FindAll(filterCabriDoorLeft, partToCheck => partToCheck.mesh.name.Contains("efault"));
+                        filterCabriDoorRight = doorright.GetComponentsInChildren<MeshFilter>();
+                        filterCabriDoorRight = Array.FindAll(filterCabriDoorRight, partToCheck => partToCheck.mesh.name.Contains("efault"));
 
                         // Children 0 and 12 of child 5 take the same mesh. These indices differ
                         // from the left door's 3 and 11, so each class is tied to its own door
                         // template's layout.
-                        transform.GetChild(5).transform.GetChild(0).GetComponent<MeshFilter>().mesh = filterCabriDoorLeft[0].mesh;
-                        transform.GetChild(5).transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh = filterCabriDoorLeft[0].sharedMesh;
+                        transform.GetChild(5).transform.GetChild(0).GetComponent<MeshFilter>().mesh = filterCabriDoorRight[0].mesh;
+                        transform.GetChild(5).transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh = filterCabriDoorRight[0].sharedMesh;
                         //Upper part of Bottom Door
-                        transform.GetChild(5).transform.GetChild(12).GetComponent<MeshFilter>().mesh = filterCabriDoorLeft[0].mesh;
-                        transform.GetChild(5).transform.GetChild(12).GetComponent<MeshFilter>().sharedMesh = filterCabriDoorLeft[0].sharedMesh; // Outer Door
+                        transform.GetChild(5).transform.GetChild(12).GetComponent<MeshFilter>().mesh = filterCabriDoorRight[0].mesh;
+                        transform.GetChild(5).transform.GetChild(12).GetComponent<MeshFilter>().sharedMesh = filterCabriDoorRight[0].sharedMesh; // Outer Door
                     }
 
                 }
