@@ -50,21 +50,21 @@ namespace FuryCabrio
                 // Null entries fail every check and are skipped. The GetComponent null test stops
                 // an item that already has the component, or a second OnLoad, from adding a
                 // duplicate.
-                foreach (KeyValuePair<int, tosaveitemscript> test in savedatascript.d.toSaveStuff)
+                foreach (KeyValuePair<int, tosaveitemscript> entry in savedatascript.d.toSaveStuff)
                 {
                     // Matching is by tosaveitemscript.id alone, so every item sharing the car
                     // template's id receives CabrioVariant, whatever its current state.
-                    if (test.Value != null && test.Value.id == itemdatabase.d.gcar07full.GetComponent<tosaveitemscript>().id && test.Value.gameObject.GetComponent<CabrioVariant>() == null)
+                    if (entry.Value != null && entry.Value.id == itemdatabase.d.gcar07full.GetComponent<tosaveitemscript>().id && entry.Value.gameObject.GetComponent<CabrioVariant>() == null)
                     {
-                        test.Value.gameObject.AddComponent<CabrioVariant>();
+                        entry.Value.gameObject.AddComponent<CabrioVariant>();
                     }
-                    if (test.Value != null && test.Value.id == itemdatabase.d.gcar07FLDoor.GetComponent<tosaveitemscript>().id && test.Value.gameObject.GetComponent<CabrioLeftDoor>() == null)
+                    if (entry.Value != null && entry.Value.id == itemdatabase.d.gcar07FLDoor.GetComponent<tosaveitemscript>().id && entry.Value.gameObject.GetComponent<CabrioLeftDoor>() == null)
                     {
-                        test.Value.gameObject.AddComponent<CabrioLeftDoor>();
+                        entry.Value.gameObject.AddComponent<CabrioLeftDoor>();
                     }
-                    if (test.Value != null && test.Value.id == itemdatabase.d.gcar07FRDoor.GetComponent<tosaveitemscript>().id && test.Value.gameObject.GetComponent<CabrioRightDoor>() == null)
+                    if (entry.Value != null && entry.Value.id == itemdatabase.d.gcar07FRDoor.GetComponent<tosaveitemscript>().id && entry.Value.gameObject.GetComponent<CabrioRightDoor>() == null)
                     {
-                        test.Value.gameObject.AddComponent<CabrioRightDoor>();
+                        entry.Value.gameObject.AddComponent<CabrioRightDoor>();
                     }
                 }
             }
